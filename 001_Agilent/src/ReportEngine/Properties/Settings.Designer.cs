@@ -1,0 +1,37 @@
+using System.Configuration;
+
+namespace ReportEngine.Properties
+{
+    public class Settings : ApplicationSettingsBase
+    {
+        private static Settings m_Value;
+        public static Settings Value
+        {
+            get
+            {
+                if (m_Value == null)
+                {
+                    System.Threading.Monitor.Enter(m_SyncObject);
+                    try
+                    {
+                        if (m_Value == null)
+                        {
+                            m_Value = new Settings();
+                        }
+                    }
+                    finally
+                    {
+                        System.Threading.Monitor.Exit(m_SyncObject);
+                    }
+                }
+                return m_Value;
+            }
+        }
+
+        public Settings()
+        {
+        }
+
+        private static object m_SyncObject = new object();
+    }
+}
