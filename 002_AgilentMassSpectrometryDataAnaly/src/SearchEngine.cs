@@ -237,6 +237,7 @@ namespace Agilent.MassSpectrometry.DataAnalysis.MsMsSpectralSearch
         /// <param name="argv"></param>
         public static void Main(string[] argv)
         {
+            if (argv.Length > 0) DATABASE_FILE = argv[0]; // the library file to use instead
             DoSearch();
         }
 
