@@ -72,7 +72,7 @@ namespace Agilent.MassSpectrometry.DataAnalysis
         /// <summary>
         /// Letter is used when the settings name no size or name one other than "Letter" or "A4".
         /// </summary>
-        public static readonly Rectangle DefaultPageSize = iTextSharp.text.PageSize.LETTER;
+        public static readonly Rectangle DefaultPageSize = iTextSharp.text.PageSize.Letter;
         public const int DefaultFooterPageAlignment = (int) Element.ALIGN_CENTER;
         public const bool DefaultFooterPageTotal = true;
         public const string DefaultFooterPageTotalFormat = "{0}";
@@ -150,7 +150,7 @@ namespace Agilent.MassSpectrometry.DataAnalysis
             switch (pageSizeText)
             {
                 case "Letter":
-                    PageSize = iTextSharp.text.PageSize.LETTER;
+                    PageSize = iTextSharp.text.PageSize.Letter;
                     break;
                 case "A4":
                     PageSize = iTextSharp.text.PageSize.A4;

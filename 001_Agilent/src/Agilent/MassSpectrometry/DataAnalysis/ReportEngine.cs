@@ -222,6 +222,13 @@ namespace Agilent.MassSpectrometry.DataAnalysis
                 Process process = new Process();
                 process.StartInfo.FileName = pdfPath;
                 process.StartInfo.UseShellExecute = true;
+                // Mono's shell execute does not hand a document to its viewer; there xdg-open opens
+                // it with the default viewer.
+                if (Environment.OSVersion.Platform == PlatformID.Unix)
+                {
+                    process.StartInfo.FileName = "xdg-open";
+                    process.StartInfo.Arguments = "\"" + pdfPath + "\"";
+                }
 
                 // Start our viewer as a child process so we can wait for it to exit
                 ManualResetEvent exitEvent = new ManualResetEvent(false);
@@ -364,9 +371,9 @@ namespace Agilent.MassSpectrometry.DataAnalysis
                         }
                         break;
                     default:
-                        if (pageSize != PageSize.LETTER)
+                        if (pageSize != PageSize.Letter)
                         {
-                            pageSize = PageSize.LETTER;
+                            pageSize = PageSize.Letter;
                         }
                         break;
                 }

@@ -704,8 +704,8 @@ namespace Agilent.MassSpectrometry.DataAnalysis
       UIControlUtilities.CheckForChangedParamAndSetIcon(m_CurrentParamSet, m_OriginalParamSet,
                                                         m_ComboAcqMethodStyle, m_ErrorProvider,
                                                         m_ChangeProvider, m_WarningProvider,
-                                                        TemplateNameAndExtension(reportFolder,
-                                                                                  m_OriginalParamSet.AcqMethodReportTemplate),
+                                                        string.IsNullOrEmpty(m_OriginalParamSet.AcqMethodReportTemplate) ? Resources.TemplateEmpty
+                                                          : m_OriginalParamSet.AcqMethodReportTemplate + REPORT_TEMPLATES_RDL_EXTENSION,
                                                         m_ToolTip);
 
       string path = m_OriginalParamSet.PSetAvailableReportTemplates.Path;

@@ -1,0 +1,1 @@
+Placeholder: the template selection control only reads this file's name.
