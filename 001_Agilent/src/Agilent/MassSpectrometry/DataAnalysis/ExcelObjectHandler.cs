@@ -118,11 +118,13 @@ namespace Agilent.MassSpectrometry.DataAnalysis
             try
             {
                 // get handle and force kill it
-                System.Diagnostics.Process process = System.Diagnostics.Process.GetProcessById(m_processID);
-                if (null != process && !process.HasExited)
+                using (System.Diagnostics.Process process = System.Diagnostics.Process.GetProcessById(m_processID))
                 {
-                    System.Diagnostics.Trace.WriteLine(typeof(ExcelObjectHandler), "ExcelObjectHandler:ResetExcelHandler, Excel process killed");
-                    process.Kill();
+                    if (null != process && !process.HasExited)
+                    {
+                        System.Diagnostics.Trace.WriteLine(typeof(ExcelObjectHandler), "ExcelObjectHandler:ResetExcelHandler, Excel process killed");
+                        process.Kill();
+                    }
                 }
             }
             catch

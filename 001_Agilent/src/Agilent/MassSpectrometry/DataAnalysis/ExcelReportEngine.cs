@@ -244,9 +244,9 @@ namespace Agilent.MassSpectrometry.DataAnalysis
         private static int s_retryDelay;
 
         /// <summary>
-        /// Runs one report attempt on a new STA thread and calls itself to retry. The nested
-        /// attempt's result is not returned, so a failed first attempt returns false even when a
-        /// retry succeeds. The error handler must be set, because errors are reported through it.
+        /// Runs one report attempt on a new STA thread and calls itself to retry. A retried
+        /// attempt returns the nested attempt's result, so a retry that succeeds gives true. The
+        /// error handler must be set, because errors are reported through it.
         /// </summary>
         private bool CreateReportAndHandleExceptions(bool retryAfterExcelException, string templatePath,
                                     string temporaryResultFolder,           // Misc. Agilent MassHunter use SearchSettings.xml, and internally, the report engine work with data in a temporary folder
@@ -332,13 +332,14 @@ namespace Agilent.MassSpectrometry.DataAnalysis
                                         Trace.WriteLine("Recovering from " + exceptionFromThread.Message);
 
                                         // A failure while closing the workbook is treated as
-                                        // completed output. It is not retried, and no error is
-                                        // shown even after the limit.
+                                        // completed output: it is not retried, no error is
+                                        // shown, and the report counts as a success.
                                         if (worker.ReportStage == ReportStage.CloseWorkBook)
                                         {
                                             // PROJECTS-36184 - Ignore exception thrown while Closeworkbook and continue further as normal
                                             Trace.WriteLine("Ignoring exception during closeworkbook" + exceptionFromThread.Message);
                                             exceptionRedisplayDialog = false;
+                                            isSuccess = true;
                                         }
                                         else if (worker.ReportStage != ReportStage.BeginCreating)
                                         {
@@ -381,7 +382,7 @@ namespace Agilent.MassSpectrometry.DataAnalysis
                     // The last allowed attempt runs with retry turned off, so its failure is
                     // reported instead of retried again.
                     var willRetry = retryCount < s_maxRetries - 1;
-                    CreateReportAndHandleExceptions(willRetry, templatePath, temporaryResultFolder, print, printPreview,
+                    isSuccess = CreateReportAndHandleExceptions(willRetry, templatePath, temporaryResultFolder, print, printPreview,
                         printerPath, saveToXLS, saveToPDF, fileNamesToSave, deleteTemporaryFolder, retryCount = retryCount + 1);
                 }
             }

@@ -197,7 +197,7 @@ namespace Agilent.MassSpectrometry.DataAnalysis
 
                     // If the image is larger than the content area inside the footer, then scale it to fit
                     // Note: width won't be clipped
-                    float maxHeight = m_footerContentY;
+                    float maxHeight = m_footerContentY - HeaderFooterPadding;
                     if (img.ScaledHeight > maxHeight)
                     {
                         float scale = maxHeight * m_pageSettings.FooterImageScale / img.ScaledHeight;

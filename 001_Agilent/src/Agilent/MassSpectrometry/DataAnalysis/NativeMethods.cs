@@ -43,14 +43,20 @@ namespace Agilent.MassSpectrometry.DataAnalysis
         {
             const string WIN32_QUERY = @"SELECT * FROM Win32_Printer";
             ObjectQuery query = new ObjectQuery(WIN32_QUERY);
-            ManagementObjectSearcher searcher = new ManagementObjectSearcher(query);
             // Returns the first printer WMI flags as default. Returns null when none is, or when
             // the Name is not a string.
-            foreach (ManagementObject item in searcher.Get())
+            using (ManagementObjectSearcher searcher = new ManagementObjectSearcher(query))
+            using (ManagementObjectCollection printers = searcher.Get())
             {
-                if (item["Default"] as bool? == true)
+                foreach (ManagementObject item in printers)
                 {
-                    return item["Name"] as string;
+                    using (item)
+                    {
+                        if (item["Default"] as bool? == true)
+                        {
+                            return item["Name"] as string;
+                        }
+                    }
                 }
             }
             return null;

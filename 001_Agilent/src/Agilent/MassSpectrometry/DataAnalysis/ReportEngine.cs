@@ -235,11 +235,14 @@ namespace Agilent.MassSpectrometry.DataAnalysis
                 process.EnableRaisingEvents = true;
                 process.Exited += (sender, args) => exitEvent.Set();
 
-                // Now start it up and wait for it to exit
-                process.Start();
-                // This blocks the calling thread with no timeout until the viewer process exits,
-                // so the temp PDF is not deleted while it is still open.
-                exitEvent.WaitOne();
+                // Now start it up and wait for it to exit. This blocks the calling thread with no
+                // timeout until the viewer process exits, so the temp PDF is not deleted while it
+                // is still open. When a running viewer takes the file, no process is started and
+                // there is nothing to wait for.
+                if (process.Start())
+                {
+                    exitEvent.WaitOne();
+                }
             }
             else if (print)
             {
@@ -302,6 +305,10 @@ namespace Agilent.MassSpectrometry.DataAnalysis
                         // We'll just ignore the error if we couldn't kill it
                     }
                 }
+
+                // The wait event is left to its finalizer: a reader killed above can still raise
+                // Exited, which sets it.
+                acroBat.Dispose();
             }
         }
 

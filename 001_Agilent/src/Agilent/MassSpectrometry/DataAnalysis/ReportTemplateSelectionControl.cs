@@ -882,16 +882,18 @@ namespace Agilent.MassSpectrometry.DataAnalysis
 
     private void OnBtnClicked(object sender, EventArgs e)
     {
-      FolderBrowserDialog fbDialog = new FolderBrowserDialog();
-      fbDialog.Description = BaseUtilities.GetResourceString("ReportTemplateSelectionControl_RepTemplateFolder1", true);
-      fbDialog.SelectedPath = m_CurrentParamSet.PSetAvailableReportTemplates.Path;
-
-      if (fbDialog.ShowDialog() == DialogResult.OK)
+      using (FolderBrowserDialog fbDialog = new FolderBrowserDialog())
       {
-        // The text box is updated first so a rejected folder can be restored over it. The null
-        // argument means nothing is cancelled.
-        m_TxtBoxTemplDir.Text = fbDialog.SelectedPath;
-        SetReportTemplateFolderPath(fbDialog.SelectedPath, null);
+        fbDialog.Description = BaseUtilities.GetResourceString("ReportTemplateSelectionControl_RepTemplateFolder1", true);
+        fbDialog.SelectedPath = m_CurrentParamSet.PSetAvailableReportTemplates.Path;
+
+        if (fbDialog.ShowDialog() == DialogResult.OK)
+        {
+          // The text box is updated first so a rejected folder can be restored over it. The null
+          // argument means nothing is cancelled.
+          m_TxtBoxTemplDir.Text = fbDialog.SelectedPath;
+          SetReportTemplateFolderPath(fbDialog.SelectedPath, null);
+        }
       }
     }
 
@@ -903,7 +905,8 @@ namespace Agilent.MassSpectrometry.DataAnalysis
       }
 
       // Both sets get the new engine so later reads of either one agree. PopulateUIControl then
-      // re-tags and refills the combos for that engine before the icons and validation are redone.
+      // re-tags and refills the combos for that engine, and the engine key moves to the checked
+      // button, before the icons and validation are redone.
       DisableEventHanders();
       m_CurrentParamSet.PSetAvailableReportTemplates.Engine =
         m_radioButtonXSL.Checked ? ReportTemplateEngine.XSL : ReportTemplateEngine.Grid;
@@ -912,6 +915,7 @@ namespace Agilent.MassSpectrometry.DataAnalysis
       EnableEventHanders();
 
       PopulateUIControl();
+      SetRadiobuttonTag();
       CheckForChangesAndSetIcon();
       ValidateCurrentParameterSet();
     }

@@ -178,7 +178,7 @@ namespace Agilent.MassSpectrometry.DataAnalysis
                 catch(UnauthorizedAccessException)
                 {
                     // On this path the report is closed again; if closing already succeeded,
-                    // CloseReport finds no active workbook and does nothing.
+                    // CloseReport finds no report workbook and does nothing.
                     System.Diagnostics.Trace.WriteLine(typeof(ReportingWorkerClass), "ReportingWorkerClass:DoReport, UnauthorizedAccessException while Deleting files");
                     // Close the report without saving
                     CloseReport(excelObj);
@@ -207,9 +207,9 @@ namespace Agilent.MassSpectrometry.DataAnalysis
                 foreach (string filename in m_fileNamesToSave)
                 {
                     string filenameToSaveWith = filename;
-                    // Any name that already contains ".xls" anywhere, including ".xlsx", is left
+                    // A name whose extension already starts with ".xls", such as ".xlsx", is left
                     // as it is.
-                    if (!filenameToSaveWith.Contains(".xls"))
+                    if (!Path.GetExtension(filenameToSaveWith).StartsWith(".xls", StringComparison.Ordinal))
                         filenameToSaveWith += ".xls";
 
                     // save as xls, without any confirmation dialogs
@@ -234,9 +234,10 @@ namespace Agilent.MassSpectrometry.DataAnalysis
 			    {
 			        foreach (string filename in m_fileNamesToSave)
 			        {
-			            // Strips every ".xls", so "a.xls" gives "a.pdf" and "a.xlsx" gives
-			            // "ax.pdf".
-			            string filenameToSaveWith = filename.Replace(".xls", "");
+			            // Only an extension starting with ".xls" is stripped, so "a.xls" and "a.xlsx"
+			            // give "a.pdf", and a folder name is left as it is.
+			            string filenameToSaveWith = Path.GetExtension(filename).StartsWith(".xls", StringComparison.Ordinal)
+			                ? Path.ChangeExtension(filename, null) : filename;
 			            m_ReportWorkbook.ExportAsFixedFormat(XlFixedFormatType.xlTypePDF,
 			                                                 filenameToSaveWith + ".pdf",
 			                                                 XlFixedFormatQuality.xlQualityStandard,
@@ -271,25 +272,20 @@ namespace Agilent.MassSpectrometry.DataAnalysis
 		{
 			try
 			{
-				// If DoReport has never run on a thread, there is nothing to join and the mutex
-				// stays open.
-				if (null != m_ThreadObj)
+				// Only a thread that is still running the report is joined.
+				if (null != m_ThreadObj && m_ThreadObj.IsAlive)
 				{
-					if (!m_ThreadObj.IsAlive)
-						return;
-
 					// The flag is only checked once, at the start of DoReport, so Join waits for
 					// any report already running to finish.
 					EndLoop = true;
 					// and join the thread
 					m_ThreadObj.Join();
-
-					// Closed only after the join, so the reporting thread never uses a closed
-					// mutex.
-					if (null != m_EndLoopMutex)
-						m_EndLoopMutex.Close();
-
 				}
+
+				// Closed only after the join, so the reporting thread never uses a closed mutex. It
+				// is closed also when DoReport never ran or has already ended.
+				if (null != m_EndLoopMutex)
+					m_EndLoopMutex.Close();
 			}
 			catch (System.Threading.ThreadStateException)
 			{
@@ -354,7 +350,7 @@ namespace Agilent.MassSpectrometry.DataAnalysis
 
             try
             {
-                if (null != excelObj && null != excelObj.ActiveWorkbook)
+                if (null != excelObj && null != excelObj.ActiveWorkbook && null != m_ReportWorkbook)
                 { 
 
                     // The name is taken before the wrapper is released, because the add-in closes
@@ -426,6 +422,11 @@ namespace Agilent.MassSpectrometry.DataAnalysis
         public void Dispose()
         {
             Kill();
+            // Set once Kill has joined the reporting thread, so a running report is not cut short.
+            lock (this)
+            {
+                m_Disposed = true;
+            }
         }
 
         /// <summary>
