@@ -264,7 +264,7 @@ namespace Agilent.MassSpectrometry.DataAnalysis.MsMsSpectralSearch
             {
                 foreach (DataRow row in ds.Tables[0].Rows)
                 {
-                    Console.WriteLine(col.ColumnName.ToString() + ": " + row[col]);
+                    Console.WriteLine(col.ColumnName + ": " + row[col]);
                 }
             }
 

@@ -11,17 +11,12 @@ namespace ReportEngine.Properties
             {
                 if (m_Value == null)
                 {
-                    System.Threading.Monitor.Enter(m_SyncObject);
-                    try
+                    lock (m_SyncObject)
                     {
                         if (m_Value == null)
                         {
                             m_Value = new Settings();
                         }
-                    }
-                    finally
-                    {
-                        System.Threading.Monitor.Exit(m_SyncObject);
                     }
                 }
                 return m_Value;

@@ -341,7 +341,7 @@ namespace Agilent.MassSpectrometry.DataAnalysis
                                             exceptionRedisplayDialog = false;
                                             isSuccess = true;
                                         }
-                                        else if (worker.ReportStage != ReportStage.BeginCreating)
+                                        else if (worker.ReportStage != ReportStage.Idle)
                                         {
                                             Trace.WriteLine(String.Format("Retrying formatting report (attempt {0}) ...", retryCount + 1));
                                             retry = true;
@@ -383,7 +383,7 @@ namespace Agilent.MassSpectrometry.DataAnalysis
                     // reported instead of retried again.
                     var willRetry = retryCount < s_maxRetries - 1;
                     isSuccess = CreateReportAndHandleExceptions(willRetry, templatePath, temporaryResultFolder, print, printPreview,
-                        printerPath, saveToXLS, saveToPDF, fileNamesToSave, deleteTemporaryFolder, retryCount = retryCount + 1);
+                        printerPath, saveToXLS, saveToPDF, fileNamesToSave, deleteTemporaryFolder, retryCount + 1);
                 }
             }
             catch (Exception eInfo)

@@ -58,13 +58,13 @@ namespace Agilent.MassSpectrometry.DataAnalysis
         public const float DefaultTopMargin = 54f;
         public const float DefaultBottomMargin = 54f;
 
-        public const int DefaultHeaderTitleAlignment = (int) Element.ALIGN_CENTER;
-        public const int DefaultHeaderImageAlignment = (int) Element.ALIGN_LEFT;
+        public const int DefaultHeaderTitleAlignment = Element.ALIGN_CENTER;
+        public const int DefaultHeaderImageAlignment = Element.ALIGN_LEFT;
         /// <summary>
         /// Image scale is kept as a percentage, so 100 means the image's natural size.
         /// </summary>
         public const float DefaultHeaderImageScale = 100f;
-        public const int DefaultHeaderTextAlignment = (int) Element.ALIGN_RIGHT;
+        public const int DefaultHeaderTextAlignment = Element.ALIGN_RIGHT;
         public const bool DefaultUseHeaderLine = false;
 
         // Page <this_page> of <total_pages>
@@ -73,17 +73,17 @@ namespace Agilent.MassSpectrometry.DataAnalysis
         /// Letter is used when the settings name no size or name one other than "Letter" or "A4".
         /// </summary>
         public static readonly Rectangle DefaultPageSize = iTextSharp.text.PageSize.Letter;
-        public const int DefaultFooterPageAlignment = (int) Element.ALIGN_CENTER;
+        public const int DefaultFooterPageAlignment = Element.ALIGN_CENTER;
         public const bool DefaultFooterPageTotal = true;
         public const string DefaultFooterPageTotalFormat = "{0}";
 
         // Printed at <time> on <date>
         public const string DefaultFooterPrintDateFormat = "Printed at {0:h:mm tt} on {0:d-MMM-yyyy}";
-        public const int DefaultFooterPrintDateAlignment = (int) Element.ALIGN_RIGHT;
+        public const int DefaultFooterPrintDateAlignment = Element.ALIGN_RIGHT;
 
-        public const int DefaultFooterImageAlignment = (int) Element.ALIGN_LEFT;
+        public const int DefaultFooterImageAlignment = Element.ALIGN_LEFT;
         public const float DefaultFooterImageScale = 100f;
-        public const int DefaultFooterTextAlignment = (int) Element.ALIGN_LEFT;
+        public const int DefaultFooterTextAlignment = Element.ALIGN_LEFT;
         public const bool DefaultUseFooterLine = true;
             
         /// <summary>

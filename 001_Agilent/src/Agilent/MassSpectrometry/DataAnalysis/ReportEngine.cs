@@ -416,7 +416,7 @@ namespace Agilent.MassSpectrometry.DataAnalysis
                     htmlcontext.SetImageProvider(new MyImageProvider(imagePath));
 
                     // Now set up the parser and pipeline that we'll use to create our PDF
-                    iTextSharp.tool.xml.pipeline.html.HtmlPipeline htmlPipeline = new HtmlPipeline(htmlcontext, new PdfWriterPipeline(doc, writer));
+                    HtmlPipeline htmlPipeline = new HtmlPipeline(htmlcontext, new PdfWriterPipeline(doc, writer));
                     ICSSResolver cssResolver = XMLWorkerHelper.GetInstance().GetDefaultCssResolver(true);
                     CssResolverPipeline cssRp = new CssResolverPipeline(cssResolver, htmlPipeline);
                     XMLWorker worker = new XMLWorker(cssRp, true);

@@ -264,7 +264,7 @@ namespace Agilent.MassSpectrometry.DataAnalysis
           // Holds the previous path so the text box can be restored if the new folder is rejected.
           comboItem = m_CurrentParamSet.ReportTemplateFolderPath;
 
-          PSetAvailableReportTemplates templateSet = m_CurrentParamSet.PSetAvailableReportTemplates as PSetAvailableReportTemplates;
+          PSetAvailableReportTemplates templateSet = m_CurrentParamSet.PSetAvailableReportTemplates;
           if (templateSet.DoesFolderContainTemplates(inputPath))
           {
             m_CurrentParamSet.PSetAvailableReportTemplates.Path = inputPath;
