@@ -39,7 +39,7 @@ namespace Agilent.MassSpectrometry.DataAnalysis
             this.m_BtnBrowse = new System.Windows.Forms.Button();
             this.m_GrpBoxTemplates = new System.Windows.Forms.GroupBox();
             this.m_ComboCompoundStyle = new System.Windows.Forms.ComboBox();
-            this.label1 = new System.Windows.Forms.Label();
+            this.m_LabelCompoundStyle = new System.Windows.Forms.Label();
             this.m_GrpBoxTemplatePath = new System.Windows.Forms.GroupBox();
             this.m_groupBoxReportingType = new System.Windows.Forms.GroupBox();
             this.m_radioButtonExcel = new System.Windows.Forms.RadioButton();
@@ -102,7 +102,7 @@ namespace Agilent.MassSpectrometry.DataAnalysis
             // m_GrpBoxTemplates
             // 
             this.m_GrpBoxTemplates.Controls.Add(this.m_ComboCompoundStyle);
-            this.m_GrpBoxTemplates.Controls.Add(this.label1);
+            this.m_GrpBoxTemplates.Controls.Add(this.m_LabelCompoundStyle);
             this.m_GrpBoxTemplates.Controls.Add(this.m_LabelUserStyle);
             this.m_GrpBoxTemplates.Controls.Add(this.m_ComboUserStyle);
             this.m_GrpBoxTemplates.Controls.Add(this.m_ComboAcqMethodStyle);
@@ -120,10 +120,10 @@ namespace Agilent.MassSpectrometry.DataAnalysis
             resources.ApplyResources(this.m_ComboCompoundStyle, "m_ComboCompoundStyle");
             this.m_ComboCompoundStyle.Name = "m_ComboCompoundStyle";
             // 
-            // label1
+            // m_LabelCompoundStyle
             // 
-            resources.ApplyResources(this.label1, "label1");
-            this.label1.Name = "label1";
+            resources.ApplyResources(this.m_LabelCompoundStyle, "m_LabelCompoundStyle");
+            this.m_LabelCompoundStyle.Name = "m_LabelCompoundStyle";
             // 
             // m_GrpBoxTemplatePath
             // 
@@ -192,7 +192,7 @@ namespace Agilent.MassSpectrometry.DataAnalysis
         private System.Windows.Forms.GroupBox m_GrpBoxTemplates;
         private System.Windows.Forms.GroupBox m_GrpBoxTemplatePath;
         private System.Windows.Forms.ComboBox m_ComboCompoundStyle;
-        private System.Windows.Forms.Label label1;
+        private System.Windows.Forms.Label m_LabelCompoundStyle;
         private System.Windows.Forms.GroupBox m_groupBoxReportingType;
         private System.Windows.Forms.RadioButton m_radioButtonExcel;
         private System.Windows.Forms.RadioButton m_radioButtonXSL;

@@ -431,7 +431,7 @@ namespace Agilent.MassSpectrometry.DataAnalysis
       m_LabelDAMethodStyle.Text = m_PSets[0].OriginalPSet[PSetReportTemplateSelection.KeyDAMethodReportTemplate].DisplayName;
       m_LabelAcqMethodStyle.Text = m_PSets[0].OriginalPSet[PSetReportTemplateSelection.KeyAcqMethodReportTemplate].DisplayName;
 
-      label1.Text = BaseUtilities.GetResourceString("ReportTemplateSelectionControl_CpdRepTemplate", true);
+      m_LabelCompoundStyle.Text = BaseUtilities.GetResourceString("ReportTemplateSelectionControl_CpdRepTemplate", true);
       m_GrpBoxTemplatePath.Text = BaseUtilities.GetResourceString("ReportTemplateSelectionControl_RepTemplateFolder", true);
       m_GrpBoxTemplates.Text = BaseUtilities.GetResourceString("ReportTemplateSelectionControl_RepTemplates", true);
     }
