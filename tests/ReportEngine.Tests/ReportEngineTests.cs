@@ -72,7 +72,7 @@ namespace ReportEngine.Tests
         }
 
         [Fact]
-        public void Job6_TransformOnlyWritesTheHtmlCreatingItsFolder()
+        public void TransformOnlyWritesTheHtmlCreatingItsFolder()
         {
             string temp = NewReport();
             string target = Path.Combine(NewReport(), "new", "sub", "out.html");
@@ -84,7 +84,7 @@ namespace ReportEngine.Tests
         }
 
         [Fact]
-        public void Job7_PdfIsCopiedToEveryExportPathWithHeaderAndFooter()
+        public void PdfIsCopiedToEveryExportPathWithHeaderAndFooter()
         {
             string temp = NewReport(rows: 40);
             string outFolder = NewReport();
@@ -101,7 +101,7 @@ namespace ReportEngine.Tests
         }
 
         [Fact]
-        public void Job8_PreviewOpensTheDefaultViewerAndWaitsForIt()
+        public void PreviewOpensTheDefaultViewerAndWaitsForIt()
         {
             // A stand-in default viewer first on PATH: it keeps a copy of the PDF a second after it starts.
             string folder = NewReport();
@@ -116,7 +116,7 @@ namespace ReportEngine.Tests
         }
 
         [Fact]
-        public void Job9_PrintHandsThePdfToTheRegisteredReader()
+        public void PrintHandsThePdfToTheRegisteredReader()
         {
             // Mono keeps the registry in files: point it, before its first use here, at an empty one.
             string folder = NewReport();
@@ -141,7 +141,7 @@ namespace ReportEngine.Tests
         [InlineData("<xsl:stylesheet version='1.0' xmlns:xsl='http://www.w3.org/1999/XSL/Transform'><xsl:variable name='AgilentReportType' select='Cpd'/><xsl:variable name='AgilentReportSubType' select='Sum'/></xsl:stylesheet>", "Cpd", "Sum")]
         [InlineData("<x:stylesheet version='1.0' xmlns:x='http://www.w3.org/1999/XSL/Transform'><x:variable name='AgilentReportType' select='Cpd'/></x:stylesheet>", "Cpd", "")]
         [InlineData("<xsl:stylesheet version='1.0' xmlns:xsl='http://www.w3.org/1999/XSL/Transform'><xsl:variable name='AgilentReportSubType' select='Sum'/></xsl:stylesheet>", "", "")]
-        public void Job10_TemplateTypeIsReadFromTheStylesheetVariables(string xslt, string type, string subType)
+        public void TemplateTypeIsReadFromTheStylesheetVariables(string xslt, string type, string subType)
         {
             string path = Path.Combine(NewReport(), "t.xslt");
             File.WriteAllText(path, xslt);
@@ -155,7 +155,7 @@ namespace ReportEngine.Tests
         [InlineData(ReportingError.XsltExceptionTransform_0_1, "The report template could not be applied (a): b")]
         [InlineData(ReportingError.AdobeReaderMissing, "Adobe Reader is not installed. It is needed to print the report.")]
         [InlineData(ReportingError.TransformOutputFolderNotCreated_0, "The transform output folder could not be created: a")]
-        public void Job11_ErrorMessageIsTheErrorsTextWithItsArguments(ReportingError error, string expected)
+        public void ErrorMessageIsTheErrorsTextWithItsArguments(ReportingError error, string expected)
         {
             Exception inner = new Exception();
             MSDAApplicationException ex = new MSDAApplicationException(new UserMessage(ProgramModule.ReportingModuleId, error, "a", "b"), inner);

@@ -16,7 +16,7 @@ namespace Agilent.MassSpectrometry.DataAnalysis.MsMsSpectralSearch.Tests
 {
     public class SearchEngineTests
     {
-        #region Jobs
+        #region Program, searches and library
 
         [Fact]
         public void Main_PrintsQueryRowsAndEverySpectrumCompared()
