@@ -257,12 +257,12 @@ namespace Agilent.MassSpectrometry.DataAnalysis
     {
       if (null != m_CurrentParamSet.PSetAvailableReportTemplates)
       {
-        string comboItem = string.Empty;
+        string previousPath = string.Empty;
 
         try
         {
           // Holds the previous path so the text box can be restored if the new folder is rejected.
-          comboItem = m_CurrentParamSet.ReportTemplateFolderPath;
+          previousPath = m_CurrentParamSet.ReportTemplateFolderPath;
 
           PSetAvailableReportTemplates templateSet = m_CurrentParamSet.PSetAvailableReportTemplates;
           if (templateSet.DoesFolderContainTemplates(inputPath))
@@ -295,7 +295,7 @@ namespace Agilent.MassSpectrometry.DataAnalysis
         }
         catch (Exception)
         {
-          m_TxtBoxTemplDir.Text = comboItem;
+          m_TxtBoxTemplDir.Text = previousPath;
 
           //if the input path contains no templates clear the parameter set.
           //Do not clear the parameter set if the user just makes a change to 
@@ -528,19 +528,19 @@ namespace Agilent.MassSpectrometry.DataAnalysis
       {
         bool isXslEngine = (ReportTemplateEngine.XSL == m_currentReportTypePSet.Engine);
 
-        string inputPath = isXslEngine ? m_CurrentParamSet.AnalysisReportTemplateXSL : m_CurrentParamSet.AnalysisReportTemplate;
-        if (m_ComboUserStyle.Items.Contains(inputPath + REPORT_TEMPLATES_2007_EXTENSION))
+        string templateName = isXslEngine ? m_CurrentParamSet.AnalysisReportTemplateXSL : m_CurrentParamSet.AnalysisReportTemplate;
+        if (m_ComboUserStyle.Items.Contains(templateName + REPORT_TEMPLATES_2007_EXTENSION))
         {
-          m_ComboUserStyle.SelectedItem = inputPath + REPORT_TEMPLATES_2007_EXTENSION;
+          m_ComboUserStyle.SelectedItem = templateName + REPORT_TEMPLATES_2007_EXTENSION;
         }
-        else if (m_ComboUserStyle.Items.Contains(inputPath + REPORT_TEMPLATES_EXTENSION))
+        else if (m_ComboUserStyle.Items.Contains(templateName + REPORT_TEMPLATES_EXTENSION))
         {
-          m_ComboUserStyle.SelectedItem = inputPath + REPORT_TEMPLATES_EXTENSION;
+          m_ComboUserStyle.SelectedItem = templateName + REPORT_TEMPLATES_EXTENSION;
 
         }
-        else if (m_ComboUserStyle.Items.Contains(inputPath + XSLReportTemplateExtension))
+        else if (m_ComboUserStyle.Items.Contains(templateName + XSLReportTemplateExtension))
         {
-          m_ComboUserStyle.SelectedItem = inputPath + XSLReportTemplateExtension;
+          m_ComboUserStyle.SelectedItem = templateName + XSLReportTemplateExtension;
         }
         else if (isXslEngine)
         {
@@ -551,18 +551,18 @@ namespace Agilent.MassSpectrometry.DataAnalysis
           m_CurrentParamSet.AnalysisReportTemplate = string.Empty;
         }
 
-        inputPath = isXslEngine ? m_CurrentParamSet.CompoundReportTemplateXSL : m_CurrentParamSet.CompoundReportTemplate;
-        if (m_ComboCompoundStyle.Items.Contains(inputPath + REPORT_TEMPLATES_2007_EXTENSION))
+        templateName = isXslEngine ? m_CurrentParamSet.CompoundReportTemplateXSL : m_CurrentParamSet.CompoundReportTemplate;
+        if (m_ComboCompoundStyle.Items.Contains(templateName + REPORT_TEMPLATES_2007_EXTENSION))
         {
-          m_ComboCompoundStyle.SelectedItem = inputPath + REPORT_TEMPLATES_2007_EXTENSION;
+          m_ComboCompoundStyle.SelectedItem = templateName + REPORT_TEMPLATES_2007_EXTENSION;
         }
-        else if (m_ComboCompoundStyle.Items.Contains(inputPath + REPORT_TEMPLATES_EXTENSION))
+        else if (m_ComboCompoundStyle.Items.Contains(templateName + REPORT_TEMPLATES_EXTENSION))
         {
-          m_ComboCompoundStyle.SelectedItem = inputPath + REPORT_TEMPLATES_EXTENSION;
+          m_ComboCompoundStyle.SelectedItem = templateName + REPORT_TEMPLATES_EXTENSION;
         }
-        else if (m_ComboCompoundStyle.Items.Contains(inputPath + XSLReportTemplateExtension))
+        else if (m_ComboCompoundStyle.Items.Contains(templateName + XSLReportTemplateExtension))
         {
-          m_ComboCompoundStyle.SelectedItem = inputPath + XSLReportTemplateExtension;
+          m_ComboCompoundStyle.SelectedItem = templateName + XSLReportTemplateExtension;
         }
         else if (isXslEngine)
         {
@@ -573,18 +573,18 @@ namespace Agilent.MassSpectrometry.DataAnalysis
           m_CurrentParamSet.CompoundReportTemplate = string.Empty;
         }
 
-        inputPath = isXslEngine ? m_CurrentParamSet.DAMethodReportTemplateXSL : m_CurrentParamSet.DAMethodReportTemplate;
-        if (m_ComboDAMethodStyle.Items.Contains(inputPath + REPORT_TEMPLATES_2007_EXTENSION))
+        templateName = isXslEngine ? m_CurrentParamSet.DAMethodReportTemplateXSL : m_CurrentParamSet.DAMethodReportTemplate;
+        if (m_ComboDAMethodStyle.Items.Contains(templateName + REPORT_TEMPLATES_2007_EXTENSION))
         {
-          m_ComboDAMethodStyle.SelectedItem = inputPath + REPORT_TEMPLATES_2007_EXTENSION;
+          m_ComboDAMethodStyle.SelectedItem = templateName + REPORT_TEMPLATES_2007_EXTENSION;
         }
-        else if (m_ComboDAMethodStyle.Items.Contains(inputPath + REPORT_TEMPLATES_EXTENSION))
+        else if (m_ComboDAMethodStyle.Items.Contains(templateName + REPORT_TEMPLATES_EXTENSION))
         {
-          m_ComboDAMethodStyle.SelectedItem = inputPath + REPORT_TEMPLATES_EXTENSION;
+          m_ComboDAMethodStyle.SelectedItem = templateName + REPORT_TEMPLATES_EXTENSION;
         }
-        else if (m_ComboDAMethodStyle.Items.Contains(inputPath + XSLReportTemplateExtension))
+        else if (m_ComboDAMethodStyle.Items.Contains(templateName + XSLReportTemplateExtension))
         {
-          m_ComboDAMethodStyle.SelectedItem = inputPath + XSLReportTemplateExtension;
+          m_ComboDAMethodStyle.SelectedItem = templateName + XSLReportTemplateExtension;
         }
         else if (isXslEngine)
         {
@@ -848,11 +848,11 @@ namespace Agilent.MassSpectrometry.DataAnalysis
         }
 
         string tag = senderControl.Tag.ToString();
-        string inputPath = m_CurrentParamSet[tag].ValueString;
+        string templateName = m_CurrentParamSet[tag].ValueString;
 
         // The parameter is written only on a real change, so a reselection does not refresh the
         // icons.
-        if (parsedValue != inputPath)
+        if (parsedValue != templateName)
         {
           (m_CurrentParamSet[tag] as StringParameter).Value = parsedValue;
 
